@@ -1,0 +1,11 @@
+using Torritix.GalveVex.Sdk.Metadata;
+
+namespace Torritix.GalveVex.Common.PluginInterfaces.Instrumentation
+{
+    /// <summary>
+    ///     Describes a datatype that is collected
+    /// </summary>
+    public interface ICollectionDatatypeMetadata : IDatatypeMetadata
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Torritix.GalveVex.Sdk.Common.Identifiers
+{
+    public readonly record struct DatatypeId(Guid Value);
+}

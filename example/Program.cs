@@ -1,5 +1,6 @@
 // The host's part: loads the stand-in plugins, the producer and the analytics manager, then scores the
 // producer's dependencies.
+using Torritix.GalveVex.Common.Utilities.Extensions;
 using Torritix.GalveVex.Example;
 using Torritix.GalveVex.Exceptions;
 using Torritix.GalveVex.Sdk.Common;
@@ -24,7 +25,7 @@ for (var at = now.AddDays(-2); at < now; at = at.AddHours(4))
 // The daily summary is the average of the day's point samples
 IEnumerable<IDatatypeItem> Summarize(DatatypeId datatypeId, DateOnly day)
 {
-    var dayStart = new DateTimeOffset(day.ToDateTime(TimeOnly.MinValue));
+    var dayStart = day.ToLocalMidnight(DateTimeOffset.Now.GetLocalUtcOffset());
     var points = store.RetrieveSavedCollectionDataWithIdsAsync(MemorySample.Id, ItemId.All, dayStart, dayStart.AddDays(1).AddTicks(-1), default)
         .ToEnumerable()
         .Select(x => x.Item2)

@@ -14,8 +14,10 @@ namespace Torritix.GalveVex.Metadata
         where TPlugin : IMetadataProducer<TMetadata>
         where TMetadata : IDatatypeMetadata
     {
+        /// <summary>
+        ///     The producers taken so far; Ready once it holds one
+        /// </summary>
         private readonly List<TPlugin> _startedPlugins = [];
-        private InitializationState _state = InitializationState.Initializing;
 
         /// <param name="logId">The log id</param>
         /// <param name="loadBehavior">Imported: the producers are the plugins that the agent loads</param>
@@ -51,7 +53,7 @@ namespace Torritix.GalveVex.Metadata
         {
             lock (_startedPlugins)
             {
-                return new(_state);
+                return new(_startedPlugins.Count > 0 ? InitializationState.Ready : InitializationState.Initializing);
             }
         }
 
@@ -68,12 +70,10 @@ namespace Torritix.GalveVex.Metadata
                 }
 
                 _startedPlugins.Add(producer);
-                if (_state == InitializationState.Ready)
+                if (_startedPlugins.Count > 1)
                 {
                     return;
                 }
-
-                _state = InitializationState.Ready;
             }
 
             _log.Debug("Found the first metadata producer");

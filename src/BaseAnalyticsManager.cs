@@ -191,14 +191,12 @@ namespace Torritix.GalveVex.Analytics
             CollectionDatatypeItemComparer<CollectionId> comparer = new("CollectionId");
 
             var collectionRules = metadata.DependencyRules
-                .Where(r => r.AsNonGeneric() is CollectionDependencyRule)
-                .Select(r => r.AsNonGeneric() as CollectionDependencyRule)
-                .Cast<CollectionDependencyRule>();
+                .Select(r => r.AsNonGeneric())
+                .OfType<CollectionDependencyRule>();
 
             var analysisRules = metadata.DependencyRules
-                .Where(r => r.AsNonGeneric() is AnalysisDependencyRule)
-                .Select(r => r.AsNonGeneric() as AnalysisDependencyRule)
-                .Cast<AnalysisDependencyRule>();
+                .Select(r => r.AsNonGeneric())
+                .OfType<AnalysisDependencyRule>();
 
             // SavedCurrent and SavedHistorical rules with a MinimumRequiredSamples of zero always
             // add a full 1.
@@ -369,7 +367,7 @@ namespace Torritix.GalveVex.Analytics
 
                     // Samples are grouped by the pair of dependency type and datatype id, so rules
                     // for the same type share one list.
-                    var key = ((Type)rule.DatatypeType, collectionDatatypeMetadata.DatatypeId);
+                    var key = (rule.DatatypeType, collectionDatatypeMetadata.DatatypeId);
                     List<DependencySample> samples = [];
 
                     if (datatypeRule.NeedsHistoricalRetrieval)

@@ -389,12 +389,10 @@ namespace Torritix.GalveVex.Analytics
                     typeToSamples.TryAdd(key, []);
                     // Items whose data is empty are dropped before scoring.
                     typeToSamples[key].AddRange(samples.Where(s => !s.Data.IsEmpty()));
-                    collectionDatatypeMetadata = null;
                 }
 
                 // We are getting data that is an analysis result
-                var analysisRule = nonGeneric as AnalysisDependencyRule;
-                if (analysisRule is not null)
+                if (nonGeneric is AnalysisDependencyRule analysisRule)
                 {
                     // Typecast isn't important
                     IAnalysisDatatypeMetadata? analysisDatatypeMetadata = null;
@@ -412,7 +410,6 @@ namespace Torritix.GalveVex.Analytics
 
                     var analysisManager = GetAnalysisManager();
 
-                    var end = to;
                     // The start is the earlier of from and DaysRequested days before to, so the
                     // requested days are always covered. For example, with to on day 10, from on
                     // day 9 and DaysRequested 3, the start is day 7. When DaysRequested is -1, the
@@ -421,7 +418,7 @@ namespace Torritix.GalveVex.Analytics
                         ? from
                         : Min(to.AddDays(-rule.DaysRequested), from);
                     // The start's own day is prepended so that the first day is included as well.
-                    foreach (var day in start.DayRangeExclusive(end).Prepend(start.ToDateOnly()))
+                    foreach (var day in start.DayRangeExclusive(to).Prepend(start.ToDateOnly()))
                     {
                         try
                         {
@@ -451,8 +448,6 @@ namespace Torritix.GalveVex.Analytics
                             _log.Debug($"No {key.Item1.Name} Analysis Datatype dependency for {day}");
                         }
                     }
-
-                    analysisDatatypeMetadata = null;
                 }
             }
 
